@@ -83,6 +83,29 @@ namespace NorveRio
         private static extern void gfilog_stop(UInt32 hndl);
 
         [DllImport("landetro_log.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+        private static extern bool gfilog_start_ex_w(
+                ref UIntPtr     phndl,
+                string          strRequest,
+                string          strSource,
+                Int32           nLocking,
+                string          strLogFile,
+                string          strRegistryKey,
+                Int32           nOutputType,
+                Int32           nLogFileLimit
+            );
+
+        [DllImport("landetro_log.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+        private static extern bool gfilog_log_w(
+                UInt32          phndl,
+                Int32           nLevel,
+                UInt32          nMask,
+                IntPtr          pReserved,
+                UInt32          nReserved,
+                string          strMessage,
+                string          strDetail
+            );
+
+        [DllImport("landetro_log.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         private static extern bool gfilog_AddLogEntry(
                  UInt32         phndl,
                 UInt32          EntryType,

@@ -233,30 +233,30 @@ namespace OperationsDeploys
         Computers = 3,
         Computer = 4,
         Patch = 5,
-        Running = 6,
+        Deploying = 6,
         StatusBase = 7,
         StatusPlay = 8,
         StatusCheck = 9,
         StatusError = 10,
         StatusWarning = 11,
         StatusFiles = 12,
-        Status = 13,
-        Canceled = 14,
+        DeployToCancel = 13,
+        DeploymentCancel = 14,
         DoneWithErrors = 15,
         Failed = 16,
         /// <summary>
-        /// The patch states reuse existing images: PatchPending shares 8 with StatusPlay,
-        /// PatchCompleted shares 9 with StatusCheck, and PatchFailed shares 16 with Failed.
+        /// The patch states reuse existing images: PendingPatch shares 8 with StatusPlay,
+        /// CompletedComp shares 9 with StatusCheck, and FailedPatch shares 16 with Failed.
         /// Enum.ToString on these values may return either name.
         /// </summary>
-        PatchPending = 8,
-        PatchCompleted = 9,
-        PatchFailed = 16,
-        PatchInstall = 17,
-        PatchUnInstall = 18,
-        SoftInstall = 19,
-        SoftUnInstall = 20,
-        DownloadErrors = 21
+        PendingPatch = 8,
+        CompletedComp = 9,
+        FailedPatch = 16,
+        PatchNameDepl = 17,
+        PatchNameUninst = 18,
+        PatchNameCustomDep = 19,
+        PatchNameCustomUninst = 20,
+        DownloadErrorsInAutoremediationTasks = 21
     }
 
     public struct TDeployTask

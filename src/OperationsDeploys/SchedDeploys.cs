@@ -15,6 +15,7 @@ using Utils;
 using StatisticsUI;
 using OperationsDeploys.Properties;
 using LsapiDotnet;
+using GFILog = NorveRio.LANDETROLog;
 
 #endregion
 
@@ -1641,13 +1642,13 @@ namespace OperationsDeploys
                 switch (dplTaskStatus)
                 {
                     case DeploymentTaskStatus.Canceled:
-                        iconInd = IconIndices.Canceled;
+                        iconInd = IconIndices.DeploymentCancel;
                         break;
                     case DeploymentTaskStatus.Canceling:
                         iconInd = IconIndices.Scheduled;
                         break;
                     case DeploymentTaskStatus.Running:
-                        iconInd = IconIndices.Running;
+                        iconInd = IconIndices.Deploying;
                         break;
                     case DeploymentTaskStatus.Done:
                         iconInd = IconIndices.Done;

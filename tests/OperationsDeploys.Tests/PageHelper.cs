@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using OperationsDeploys;
+
+namespace OperationsDeploys.Tests
+{
+    /// <summary>Opens the page as the host does, and reads its private parts and its log.</summary>
+    static class PageHelper
+    {
+        public static readonly string LogDir = Path.Combine(Path.GetTempPath(), "opsdeploys-tests-" + Guid.NewGuid().ToString("N"));
+
+        static PageHelper()
+        {
+            Directory.CreateDirectory(LogDir);
+            Environment.SetEnvironmentVariable("LANDETRO_LOG_DIR", LogDir);
+        }
+
+        public static string Log(string name)
+        {
+            string path = Path.Combine(LogDir, name);
+            return File.Exists(path) ? File.ReadAllText(path) : "";
+        }
+
+        /// <summary>Creates the page in a shown form, as the host does; console output is captured.</summary>
+        public static SchedDeploys Open(out Form form, StringWriter output)
+        {
+            Console.SetOut(output);
+            SchedDeploys page = new SchedDeploys();
+            page.Dock = DockStyle.Fill;
+            form = new Form();
+            form.Controls.Add(page);
+            form.Show();
+            return page;
+        }
+
+        public static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        public static object Call(object target, string name, params object[] args)
+        {
+            Type type = target as Type ?? target.GetType();
+            MethodInfo method = type.GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            try
+            {
+                return method.Invoke(target is Type ? null : target, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+    }
+}
