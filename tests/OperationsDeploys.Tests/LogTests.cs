@@ -1,4 +1,4 @@
-using System;
+using System.IO;
 using NorveRio;
 using Xunit;
 
@@ -9,11 +9,12 @@ namespace OperationsDeploys.Tests
         [Fact]
         public void InfoAndErrorEntriesReachTheCsvFileNamedByInitializeLogging()
         {
+            string file = Path.Combine(PageHelper.LogDir, "lanss_v9_unit_log.csv");
             LANDETROLog.InitializeLogging("UnitSource", "Unit_Log");
             LANDETROLog.LogInfo("info {0}", 1);
             LANDETROLog.LogError("error {0}", 2);
 
-            string[] lines = PageHelper.Log("lanss_v9_unit_log.csv").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = File.ReadAllLines(file);
             Assert.EndsWith("\"INFORMATION\",\"UnitSource\",\"LogTests.InfoAndErrorEntriesReachTheCsvFileNamedByInitializeLogging: info 1\"", lines[0]);
             Assert.EndsWith("\"ERROR\",\"UnitSource\",\"LogTests.InfoAndErrorEntriesReachTheCsvFileNamedByInitializeLogging: error 2\"", lines[1]);
             Assert.EndsWith("\"CALL STACK LISTING :\"", lines[2]);
@@ -24,7 +25,7 @@ namespace OperationsDeploys.Tests
             LANDETROLog.InitializeLogging(null, "");
             LANDETROLog.LogWarning("kept");
             Assert.Contains("\"WARNING\",\"UnitSource\",\"LogTests.InfoAndErrorEntriesReachTheCsvFileNamedByInitializeLogging: kept\"",
-                PageHelper.Log("lanss_v9_unit_log.csv"));
+                File.ReadAllText(file));
         }
     }
 }
