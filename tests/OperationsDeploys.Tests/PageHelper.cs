@@ -35,6 +35,23 @@ namespace OperationsDeploys.Tests
             return page;
         }
 
+        /// <summary>The tree as text: one line a node, indented two spaces a level.</summary>
+        public static string Tree(SchedDeploys page)
+        {
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            Dump(Field<TreeView>(page, "treeViewDeploy").Nodes, "", text);
+            return text.ToString();
+        }
+
+        static void Dump(TreeNodeCollection nodes, string indent, System.Text.StringBuilder text)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                text.Append(indent + node.Text + "\n");
+                Dump(node.Nodes, indent + "  ", text);
+            }
+        }
+
         public static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
