@@ -87,9 +87,7 @@ namespace OperationsDeploys.Tests
         {
             using (HistoryDb db = ThreeDeployments())
             {
-                Form form;
-                SchedDeploys page = PageHelper.Open(out form, new StringWriter());
-                using (form)
+                using (LivePage live = new LivePage())
                 {
                     Assert.Equal(
                         "Install patches - " + First + " - Failed\n" +
@@ -104,19 +102,19 @@ namespace OperationsDeploys.Tests
                         "  PC3 (Rescheduled to Remediate)\n" +
                         "    PatchKB200\n      Pending\n" +
                         "Install patches - " + First.AddDays(-2) + " - Failed\n",
-                        PageHelper.Tree(page));
+                        live.Tree());
 
                     db.Options("2");
                     db.Deployment(4, 1, 0, First.AddDays(1), 104, null);
                     db.Computer(5, 4, "PC4", 4, "Setup", 4, 0);
-                    page.OnRequest("idOperations", "Refresh");
+                    live.Do(() => live.Page.OnRequest("idOperations", "Refresh"));
                     Assert.Equal(
                         "Custom software - " + First.AddDays(1) + " - Incomplete\n" +
                         "  PC4 (Remediation Incomplete)\n" +
                         "    App. installSetup\n      Pending\n" +
                         "Install patches - " + First + " - Failed\n",
-                        PageHelper.Tree(page).Substring(0, PageHelper.Tree(page).IndexOf("  PC2")));
-                    Assert.Equal(2, PageHelper.Field<TreeView>(page, "treeViewDeploy").Nodes.Count);
+                        live.Tree().Substring(0, live.Tree().IndexOf("  PC2")));
+                    Assert.Equal(2, live.Do(() => PageHelper.Field<TreeView>(live.Page, "treeViewDeploy").Nodes.Count));
                 }
             }
         }
@@ -127,11 +125,9 @@ namespace OperationsDeploys.Tests
             using (HistoryDb db = ThreeDeployments())
             {
                 db.Options("many");
-                Form form;
-                SchedDeploys page = PageHelper.Open(out form, new StringWriter());
-                using (form)
+                using (LivePage live = new LivePage())
                 {
-                    Assert.Equal("", PageHelper.Tree(page));
+                    Assert.Equal("", live.Tree());
                     Assert.Contains("SchedDeploys.LoadOldDeployTasksFromDB: Exception caught: Input string was not in a correct format.",
                         PageHelper.Log("lanss_v9_dashboard.csv"));
                 }
