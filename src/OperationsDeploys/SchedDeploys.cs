@@ -3008,6 +3008,11 @@ namespace OperationsDeploys
             LearnMoreAboutFullEdition();
         }
 
+        private void mniLearnMore_Click(object sender, EventArgs e)
+        {
+            LearnMoreAboutFullEdition();
+        }
+
         private void webBrowserLite_Navigating(object sender, WebBrowserNavigatingEventArgs e)
         {
             try
@@ -3386,6 +3391,7 @@ namespace OperationsDeploys
             // 
             this.mniLearnMore.Name = "mniLearnMore";
             resources.ApplyResources(this.mniLearnMore, "mniLearnMore");
+            this.mniLearnMore.Click += new System.EventHandler(this.mniLearnMore_Click);
             // 
             // webBrowserLite
             // 

@@ -9,22 +9,22 @@ namespace OperationsDeploys.Tests
     /// <summary>A deployments database made from schema.sql, and the options that point at it.</summary>
     class HistoryDb : IDisposable
     {
-        readonly string dir = Path.Combine(PageHelper.LogDir, Guid.NewGuid().ToString("N"));
+        public readonly string Dir = Path.Combine(PageHelper.LogDir, Guid.NewGuid().ToString("N"));
         readonly SqliteConnection connection;
 
         public HistoryDb(string deploymentsToLoad)
         {
-            Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(Dir);
             Options(deploymentsToLoad);
-            connection = new SqliteConnection("Data Source=" + Path.Combine(dir, "history.db"));
+            connection = new SqliteConnection("Data Source=" + Path.Combine(Dir, "history.db"));
             connection.Open();
             Run(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "schema.sql")));
         }
 
-        public void Options(string deploymentsToLoad)
+        public void Options(string deploymentsToLoad, string more = "")
         {
-            string file = Path.Combine(dir, "options.ini");
-            File.WriteAllText(file, "NumberOfDeploymentsToLoad=" + deploymentsToLoad + "\nDatabasePath=history.db\n");
+            string file = Path.Combine(Dir, "options.ini");
+            File.WriteAllText(file, "NumberOfDeploymentsToLoad=" + deploymentsToLoad + "\nDatabasePath=history.db\n" + more);
             Environment.SetEnvironmentVariable("CRMIMODULE_OPTIONS", file);
         }
 
@@ -68,7 +68,7 @@ namespace OperationsDeploys.Tests
     {
         static readonly DateTime First = new DateTime(2026, 12, 10, 10, 0, 0);
 
-        static HistoryDb ThreeDeployments()
+        internal static HistoryDb ThreeDeployments()
         {
             HistoryDb db = new HistoryDb("20");
             db.Deployment(1, 1, 1, First, 101, null);
