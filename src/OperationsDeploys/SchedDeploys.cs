@@ -756,15 +756,14 @@ namespace OperationsDeploys
 
             try
             {
-                // The format string uses {0} twice. The scan session ID is not among the
-                // arguments, so the last placeholder shows the task ID.
-                GFILog.LogInfo("Deployment task data received. ID: {0}, Patch: {1}, PcName: {2}, Type: {3}, Time: {4}, Task status: {5}, Task ss id: {0}",
+                GFILog.LogInfo("Deployment task data received. ID: {0}, Patch: {1}, PcName: {2}, Type: {3}, Time: {4}, Task status: {5}, Task ss id: {6}",
                     taskData.taskId,
                     taskData.patchCaption,
                     taskData.compName,
                     taskData.taskType,
                     taskData.taskTime,
-                    taskData.taskStatusDetail);
+                    taskData.taskStatusDetail,
+                    taskData.taskScanSessionID);
 
                 taskType = (DeploymentTaskType)taskData.taskType;
                 taskText = GetDeploymentTaskString(taskType);
@@ -818,9 +817,7 @@ namespace OperationsDeploys
 
                     if (taskObj.scanSessionId != 0)
                     {
-                        // This link is sent here for any nonzero session ID, and again below for
-                        // auto-remediation tasks. An auto-remediation task with a session
-                        // therefore sends the same link twice.
+                        // Only auto-remediation tasks keep a session, so this is their one link.
                         NotifySSOpOnAutoremediationId(taskObj.scanSessionId, taskObj.taskId);
                     }
 
@@ -896,11 +893,6 @@ namespace OperationsDeploys
                     actionCollapseAll.Enabled = true;
 
                     GFILog.LogInfo("A new deployment task has been added <{0}>, for task {1}", taskText, taskData.taskId);
-                    
-                    if (taskData.taskType == (int)DeploymentTaskType.Autoremediation)
-                    {
-                        NotifySSOpOnAutoremediationId(taskObj.scanSessionId, taskObj.taskId);
-                    }
                 }
                 else
                 {
@@ -921,7 +913,7 @@ namespace OperationsDeploys
                     if (taskData.taskStatusDetail != "" && taskData.taskStatusDetail != null)
                     {
                         // check if status icon was added
-                        if (tnTaskNode.FirstNode.ImageIndex == (int)IconIndices.DeployToCancel)
+                        if (tnTaskNode.FirstNode != null && tnTaskNode.FirstNode.ImageIndex == (int)IconIndices.DeployToCancel)
                         {
                             if (tnTaskNode.FirstNode.Text != String.Format(Resources.IDS_TaskDetailStatus, taskData.taskStatusDetail))
                             {
@@ -953,7 +945,7 @@ namespace OperationsDeploys
                         }
 
                     }
-                    else if (tnTaskNode.FirstNode.ImageIndex == (int)IconIndices.DeployToCancel)
+                    else if (tnTaskNode.FirstNode != null && tnTaskNode.FirstNode.ImageIndex == (int)IconIndices.DeployToCancel)
                     {
                         tnTaskNode.FirstNode.Remove();
                     }
@@ -1332,9 +1324,9 @@ namespace OperationsDeploys
 
                         foreach (TreeNode cn in tnTaskNode.Nodes)
                         {
-                            // Computer nodes are matched by a case-insensitive name prefix, so
-                            // every computer whose text starts with the name gets the update.
-                            if (cn.Text.ToUpper().StartsWith(patchStatusData.compName.ToUpper()))
+                            // Computer nodes are matched case-insensitively by the name, or the
+                            // name and a space (the "name (status)" form), as in StatusReport.
+                            if (cn.Text.ToUpper() == patchStatusData.compName.ToUpper() || cn.Text.ToUpper().StartsWith(patchStatusData.compName.ToUpper() + " "))
                             {
                                 //must consider here, that PSR may be received again
                                 //and 'get' tnPatchNameNode as last, but already updated
@@ -1418,9 +1410,8 @@ namespace OperationsDeploys
                         GFILog.LogInfo("Task found adding download errors node");
 
                         // The detail-status node is removed first, so the errors node takes index
-                        // 0. With no children, FirstNode is null and the exception is caught
-                        // below.
-                        if (n.FirstNode.ImageIndex == (int)IconIndices.DeployToCancel)
+                        // 0.
+                        if (n.FirstNode != null && n.FirstNode.ImageIndex == (int)IconIndices.DeployToCancel)
                         {
                             GFILog.LogInfo("Task detailed status node exits. Remove it.");
                             n.FirstNode.Remove();
@@ -1535,13 +1526,13 @@ namespace OperationsDeploys
                 {
                     patchIconIndx = (int)IconIndices.PatchNameCustomUninst;
                 }
-                else if ((patchTypeString.StartsWith(Resources.IDS_PatchT_PatchIns)) || (patchTypeString.StartsWith(Resources.IDS_PatchT_SPInst)))
-                {
-                    patchIconIndx = (int)IconIndices.PatchNameDepl;
-                }
                 else if ((patchTypeString.StartsWith(Resources.IDS_PatchT_PatchUninst)) || (patchTypeString.StartsWith(Resources.IDS_PatchT_SPUninst)))
                 {
                     patchIconIndx = (int)IconIndices.PatchNameUninst;
+                }
+                else if ((patchTypeString.StartsWith(Resources.IDS_PatchT_PatchIns)) || (patchTypeString.StartsWith(Resources.IDS_PatchT_SPInst)))
+                {
+                    patchIconIndx = (int)IconIndices.PatchNameDepl;
                 }
                 else
                 {
@@ -2316,8 +2307,8 @@ namespace OperationsDeploys
                             {
                                 // Only Rescheduled computers are rewritten. Each one becomes
                                 // CompletedErrors with its patches Failed, while other computers
-                                // keep their status.
-                                if ((CompDeployStatus)cNode.Tag == CompDeployStatus.Rescheduled)
+                                // keep their status. Children without a Tag are not computers.
+                                if (cNode.Tag != null && (CompDeployStatus)cNode.Tag == CompDeployStatus.Rescheduled)
                                 {
                                     // not so pretty...
                                     int x = cNode.Text.IndexOf('(');

@@ -18,7 +18,7 @@ namespace OperationsDeploys.Tests
     {
         static readonly Control ui = StartUiThread();
         public readonly SchedDeploys Page;
-        public readonly StringWriter Output = new StringWriter();
+        readonly StringWriter output = new StringWriter();
         readonly Form form;
 
         static Control StartUiThread()
@@ -42,7 +42,7 @@ namespace OperationsDeploys.Tests
         public LivePage()
         {
             Form shown = null;
-            Page = (SchedDeploys)ui.Invoke(new Func<SchedDeploys>(() => PageHelper.Open(out shown, Output)));
+            Page = (SchedDeploys)ui.Invoke(new Func<SchedDeploys>(() => PageHelper.Open(out shown, output)));
             form = shown;
         }
 
@@ -56,6 +56,12 @@ namespace OperationsDeploys.Tests
         public T Do<T>(Func<T> action)
         {
             return (T)Page.Invoke(action);
+        }
+
+        /// <summary>What the page printed to the console (the Framework stand-in's requests) so far.</summary>
+        public string Printed()
+        {
+            return Do(() => output.ToString());
         }
 
         public string Tree()

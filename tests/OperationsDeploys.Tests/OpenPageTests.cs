@@ -22,8 +22,8 @@ namespace OperationsDeploys.Tests
                     page.OnSelect();
                     return 0;
                 });
-                Assert.Contains("SendRequest: sender=idOperationsDeploys target=idOperationsScans method=WAKEUP", live.Output.ToString());
-                Assert.Contains("SetStatusBar: text=\"\" icon=-1 busy=False", live.Output.ToString());
+                Assert.Contains("SendRequest: sender=idOperationsDeploys target=idOperationsScans method=WAKEUP", live.Printed());
+                Assert.Contains("SetStatusBar: text=\"\" icon=-1 busy=False", live.Printed());
                 Assert.Contains("\"SchedDeploys..ctor: First log.\"", PageHelper.Log("lanss_v9_dashboard.csv"));
             }
         }

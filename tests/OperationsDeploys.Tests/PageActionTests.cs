@@ -57,7 +57,7 @@ namespace OperationsDeploys.Tests
                 Click(live, "actionGoToScheduledScan");
                 Menu(live, "contextMenuDeploy", "goToAssociatedScheduledScanToolStripMenuItem");
                 Assert.True(Enabled(live, "goToAssociatedScheduledScanToolStripMenuItem"));
-                Assert.Equal(2, live.Output.ToString().Split(new[] { "target=idOperationsScans method=selectscan activate=True args=[12]" }, StringSplitOptions.None).Length - 1);
+                Assert.Equal(2, live.Printed().Split(new[] { "target=idOperationsScans method=selectscan activate=True args=[12]" }, StringSplitOptions.None).Length - 1);
             }
         }
 
@@ -124,7 +124,7 @@ namespace OperationsDeploys.Tests
             using (LivePage live = new LivePage())
             {
                 string link = "target=idOperationsScans method=remediationlink activate=False args=[12, 102]";
-                Func<int> links = () => live.Output.ToString().Split(new[] { link }, StringSplitOptions.None).Length - 1;
+                Func<int> links = () => live.Printed().Split(new[] { link }, StringSplitOptions.None).Length - 1;
                 live.Do(() => live.Page.OnRequest("idOperationsScans", "WAKEUP"));
                 live.Do(() => live.Page.OnRequest("idOperationsScans", "WAKEUP"));
                 Assert.Equal(1, links());
@@ -133,7 +133,7 @@ namespace OperationsDeploys.Tests
                 Assert.Equal(3, links());
                 live.Do(() => { live.Page.OnSelect(); live.Page.OnSelect(); return 0; });
                 Assert.Equal(3, links());
-                Assert.Contains("method=WAKEUP", live.Output.ToString());
+                Assert.Contains("method=WAKEUP", live.Printed());
 
                 live.Do(() => live.Page.OnRequest("idOperationsScans", "selectremediation", 102));
                 Assert.True(live.Do(() => Get<TreeView>(live, "treeViewDeploy").SelectedNode == live.Task(1) && live.Task(1).IsExpanded));
@@ -174,9 +174,9 @@ namespace OperationsDeploys.Tests
                 live.Do(() => PageHelper.Call(tree, "OnMouseMove", at(live.Task(1))));
                 Assert.Equal(Cursors.Default, live.Do(() => tree.Cursor));
                 live.Do(() => PageHelper.Call(tree, "OnMouseClick", at(live.Task(1))));
-                Assert.DoesNotContain("idOperationsDownloads", live.Output.ToString());
+                Assert.DoesNotContain("idOperationsDownloads", live.Printed());
                 live.Do(() => PageHelper.Call(tree, "OnMouseClick", at(errors)));
-                Assert.Contains("SendRequest: sender=idOperationsDeploy target=idOperationsDownloads method=NOT_USED activate=True args=[]", live.Output.ToString());
+                Assert.Contains("SendRequest: sender=idOperationsDeploy target=idOperationsDownloads method=NOT_USED activate=True args=[]", live.Printed());
             }
         }
 
@@ -187,12 +187,12 @@ namespace OperationsDeploys.Tests
             {
                 live.Do(() => { Get<ToolStripMenuItem>(live, "mniNewCustomSoftwareDeployment").PerformClick(); return 0; });
                 Assert.Contains("target=custompatchesui method=NOT_USED activate=True args=[" +
-                    string.Format(ConstansID.MOD_COMM_XML, "OperationsDeployments", "custompatchesui") + "]", live.Output.ToString());
+                    string.Format(ConstansID.MOD_COMM_XML, "OperationsDeployments", "custompatchesui") + "]", live.Printed());
 
                 Click(live, "helpMonitorScheduledOperations");
                 Click(live, "helpAutoDeployMsPatches");
                 Click(live, "helpAutoUninstallApplications");
-                Assert.Contains("HelpLauncher: topic=24905\nHelpLauncher: topic=24765\nHelpLauncher: topic=24767", live.Output.ToString().Replace("\r", ""));
+                Assert.Contains("HelpLauncher: topic=24905\nHelpLauncher: topic=24765\nHelpLauncher: topic=24767", live.Printed().Replace("\r", ""));
             }
         }
 
