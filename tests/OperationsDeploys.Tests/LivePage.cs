@@ -17,12 +17,14 @@ namespace OperationsDeploys.Tests
     sealed class LivePage : IDisposable
     {
         static readonly Control ui = StartUiThread();
-        public readonly SchedDeploys Page;
+        public SchedDeploys Page { get; private set; }
         readonly StringWriter output = new StringWriter();
-        readonly Form form;
+        Form form;
 
         static Control StartUiThread()
         {
+            // Points the page's log at the test folder before the first page's first entry.
+            Directory.CreateDirectory(PageHelper.LogDir);
             Control marshal = null;
             ManualResetEvent ready = new ManualResetEvent(false);
             Thread thread = new Thread(() =>
@@ -39,11 +41,18 @@ namespace OperationsDeploys.Tests
             return marshal;
         }
 
+        /// <summary>Creates the page docked in a shown form, as the host does; console output is captured.</summary>
         public LivePage()
         {
-            Form shown = null;
-            Page = (SchedDeploys)ui.Invoke(new Func<SchedDeploys>(() => PageHelper.Open(out shown, output)));
-            form = shown;
+            ui.Invoke(new Action(() =>
+            {
+                Console.SetOut(output);
+                Page = new SchedDeploys();
+                Page.Dock = DockStyle.Fill;
+                form = new Form();
+                form.Controls.Add(Page);
+                form.Show();
+            }));
         }
 
         /// <summary>Sends one message ("key=value" fields) and returns the reply's result.</summary>

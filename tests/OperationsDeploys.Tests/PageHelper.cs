@@ -2,11 +2,10 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using OperationsDeploys;
 
 namespace OperationsDeploys.Tests
 {
-    /// <summary>Opens the page as the host does, and reads its private parts and its log.</summary>
+    /// <summary>Reads the page's private parts and its log.</summary>
     static class PageHelper
     {
         public static readonly string LogDir = Path.Combine(Path.GetTempPath(), "opsdeploys-tests-" + Guid.NewGuid().ToString("N"));
@@ -21,18 +20,6 @@ namespace OperationsDeploys.Tests
         {
             string path = Path.Combine(LogDir, name);
             return File.Exists(path) ? File.ReadAllText(path) : "";
-        }
-
-        /// <summary>Creates the page in a shown form, as the host does; console output is captured.</summary>
-        public static SchedDeploys Open(out Form form, StringWriter output)
-        {
-            Console.SetOut(output);
-            SchedDeploys page = new SchedDeploys();
-            page.Dock = DockStyle.Fill;
-            form = new Form();
-            form.Controls.Add(page);
-            form.Show();
-            return page;
         }
 
         /// <summary>The tree as text: one line a node, indented two spaces a level.</summary>
