@@ -38,6 +38,7 @@ namespace OperationsDeploys.Tests
                     "  PC1 (Remediated)\n    Patch KB100\n      Completed\n" +
                     "  PC2 (Failed)\n    Patch KB100\n      Failed\n", live.Tree());
                 Assert.Contains("target=idOperationsScans method=remediationlink activate=False args=[12, 0]", live.Printed());
+                Assert.Contains("No Action required notification recevieved for SS ID: 12.\"", PageHelper.Log("lanss_v9_dashboard.csv"));
 
                 // A status for a task the tree doesn't have reloads it from the (empty) database.
                 live.Send("type=3", "task=99", "computer=PC1", "icon=-1");
