@@ -18,19 +18,19 @@ namespace OperationsDeploys.Service
 
         public static int Main(string[] args)
         {
+            Console.WriteLine("result_dwValue={0}", Send(args));
+            return 0;
+        }
+
+        /// <summary>Sends one message, built from key=value arguments, and returns the reply's result_dwValue.</summary>
+        public static int Send(params string[] args)
+        {
             Dictionary<string, string> fields = new Dictionary<string, string>();
             foreach (string arg in args)
             {
                 int eq = arg.IndexOf('=');
                 fields[arg.Substring(0, eq)] = arg.Substring(eq + 1);
             }
-            Console.WriteLine("result_dwValue={0}", Send(fields));
-            return 0;
-        }
-
-        /// <summary>Sends one message and returns the reply's result_dwValue.</summary>
-        public static int Send(Dictionary<string, string> fields)
-        {
             Func<string, int> number = key => fields.ContainsKey(key) ? Convert.ToInt32(fields[key]) : 0;
             Func<string, byte[]> text = key =>
             {

@@ -58,7 +58,7 @@ namespace OperationsDeploys.Tests
         /// <summary>Sends one message ("key=value" fields) and returns the reply's result.</summary>
         public int Send(params string[] fields)
         {
-            return DeploymentService.Send(fields.ToDictionary(f => f.Split('=')[0], f => f.Split('=')[1]));
+            return DeploymentService.Send(fields);
         }
 
         /// <summary>Runs on the page's thread, after what the page has been sent so far.</summary>
