@@ -274,6 +274,7 @@ namespace OperationsDeploys
             // No this is not an empty implementation, it represents how a empty TDeployTask appears.
             taskId = 0;
             taskTime = "";
+            taskStatusDetail = "";
             taskType = 0;
             taskScanSessionID = 0;
             compName = "";

@@ -119,6 +119,8 @@ namespace OperationsDeploys
         private TDeployPatchStatus deployPatchStatusData = new TDeployPatchStatus();
         private TDeployNoActionRequired deployNoActionRequired = new TDeployNoActionRequired();
         private TAutoRmdDownloadErros deployDownloadErrors = new TAutoRmdDownloadErros();
+        /// <summary>The one font of the underlined detail and download-errors nodes.</summary>
+        private Font underlineFont;
 
         #endregion
 
@@ -127,6 +129,7 @@ namespace OperationsDeploys
         public SchedDeploys()
         {
             InitializeComponent();
+            underlineFont = new Font(treeViewDeploy.Font, FontStyle.Underline);
             
             GFILog.InitializeLogging("OpsDeployments", "dashboard");
             
@@ -382,8 +385,8 @@ namespace OperationsDeploys
                         else
                         {
                             GFILog.LogError("Failed to connect. Error: {0}", Marshal.GetLastWin32Error());
-                            // Any other connect error ends the worker for good. The pipe handle is
-                            // not closed on this path.
+                            // Any other connect error ends the worker for good.
+                            CloseHandle(hPipe);
                             return;         // there is no point in continuing
                         }
                     }
@@ -844,8 +847,7 @@ namespace OperationsDeploys
                         tnIconNode.ImageIndex = (int)IconIndices.DeployToCancel;
                         tnIconNode.SelectedImageIndex = (int)IconIndices.DeployToCancel;
                         tnIconNode.ForeColor = Color.Blue;
-                        // A new Font object is created each time a detail node is added.
-                        Font myFont = new Font(treeViewDeploy.Font, FontStyle.Underline);
+                        Font myFont = underlineFont;
                         tnIconNode.NodeFont = myFont;
                         tnTaskNode.Nodes.Add(tnIconNode);
                     }
@@ -937,7 +939,7 @@ namespace OperationsDeploys
                             tnIconNode.ImageIndex = (int)IconIndices.DeployToCancel;
                             tnIconNode.SelectedImageIndex = (int)IconIndices.DeployToCancel;
                             tnIconNode.ForeColor = Color.Blue;
-                            Font myFont = new Font(treeViewDeploy.Font, FontStyle.Underline);
+                            Font myFont = underlineFont;
                             tnIconNode.NodeFont = myFont;
                             // The detail node is inserted at index 0 so the FirstNode checks keep
                             // finding it ahead of the computer nodes.
@@ -1421,7 +1423,7 @@ namespace OperationsDeploys
                         errLog.ImageIndex = (int)IconIndices.DownloadErrorsInAutoremediationTasks;
                         errLog.SelectedImageIndex = (int)IconIndices.DownloadErrorsInAutoremediationTasks;
                         errLog.ForeColor = Color.Blue;
-                        Font myFont = new Font(treeViewDeploy.Font, FontStyle.Underline);
+                        Font myFont = underlineFont;
                         errLog.NodeFont = myFont;
                         // The handler does not check for an errors node that is already there, so
                         // a repeated message adds another one.
@@ -1885,9 +1887,9 @@ namespace OperationsDeploys
                     timeOrig.Substring(8, 2),
                     timeOrig.Substring(10, 2),
                     timeOrig.Substring(12, 2));
-                // A null format provider means the current culture. The "/" and ":" in the pattern
-                // are culture-specific separators, so parsing depends on the culture.
-                DateTime dTObj = DateTime.ParseExact(timeFormated, "yyyy/MM/dd, HH:mm:ss", null);
+                // The string is built with "/" and ":", so it is parsed with the invariant culture's
+                // separators and shown in the current culture.
+                DateTime dTObj = DateTime.ParseExact(timeFormated, "yyyy/MM/dd, HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 timeFormated = dTObj.ToString();
             }
             catch (Exception ex)
@@ -2416,9 +2418,9 @@ namespace OperationsDeploys
                         cCounter++;
                         TDeployObject taskObj = new TDeployObject();
                         taskObj.taskId = taskID;
-                        // The first computer is counted at once as active. A task with no target
-                        // resets the count to 0 below.
-                        taskObj.activeComputersCount = 1;
+                        // Only computers still Incomplete or Rescheduled are counted as active,
+                        // as each is added below.
+                        taskObj.activeComputersCount = 0;
                         // Loaded tasks start as Done and are lowered by each computer row through
                         // UpdateDeployTaskStatus.
                         taskObj.deploymentStatus = DeploymentTaskStatus.Done; // to be updated according to comp (see below)
@@ -2485,7 +2487,7 @@ namespace OperationsDeploys
                                 errLog.ImageIndex = (int)IconIndices.DownloadErrorsInAutoremediationTasks;
                                 errLog.SelectedImageIndex = (int)IconIndices.DownloadErrorsInAutoremediationTasks;
                                 errLog.ForeColor = Color.Blue;
-                                Font myFont = new Font(treeViewDeploy.Font, FontStyle.Underline);
+                                Font myFont = underlineFont;
                                 errLog.NodeFont = myFont;
                                 tnTaskNode.Nodes.Insert(0, errLog);
                             }
@@ -2493,6 +2495,16 @@ namespace OperationsDeploys
                             // the first computer should be added as well
                             CompDeployStatus dCompStatus = (CompDeployStatus)Convert.ToInt32(dr["Completed"].ToString());
                             string compStatusString = GetCompStatusString(dCompStatus, dr["Error"].ToString());
+                            // A finished computer folds into the final status that live results complete.
+                            if (dCompStatus == CompDeployStatus.Incomplete || dCompStatus == CompDeployStatus.Rescheduled)
+                            {
+                                taskObj.activeComputersCount++;
+                            }
+                            else
+                            {
+                                taskObj.deploymentStatusToBeSet = UpdateDeployTaskStatus(dCompStatus, taskObj.deploymentStatusToBeSet);
+                            }
+                            tnTaskNode.Tag = taskObj;
 
                             // add comp name
                             TreeNode cNode = new TreeNode(String.Format("{0} ({1})",
@@ -2599,7 +2611,14 @@ namespace OperationsDeploys
                             
                             // task tag update
                             TDeployObject taskObj = (TDeployObject)tnTaskNode.Tag;
-                            taskObj.activeComputersCount++;
+                            if (dCompStatus == CompDeployStatus.Incomplete || dCompStatus == CompDeployStatus.Rescheduled)
+                            {
+                                taskObj.activeComputersCount++;
+                            }
+                            else
+                            {
+                                taskObj.deploymentStatusToBeSet = UpdateDeployTaskStatus(dCompStatus, taskObj.deploymentStatusToBeSet);
+                            }
                             tnTaskNode.Tag = taskObj; // update
 
                             // update status too..
@@ -3035,6 +3054,10 @@ namespace OperationsDeploys
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && (underlineFont != null))
+            {
+                underlineFont.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -107,14 +107,21 @@ namespace OperationsDeploys.Tests
                     db.Options("2");
                     db.Deployment(4, 1, 0, First.AddDays(1), 104, null);
                     db.Computer(5, 4, "PC4", 4, "Setup", 4, 0);
+                    db.Computer(6, 4, "PC5", 1, "Setup", 4, 1);
                     live.Do(() => live.Page.OnRequest("idOperations", "Refresh"));
                     Assert.Equal(
                         "Custom software - " + First.AddDays(1) + " - Incomplete\n" +
                         "  PC4 (Remediation Incomplete)\n" +
                         "    App. installSetup\n      Pending\n" +
+                        "  PC5 (Remediated but had warnings. View computer details to display list of warnings)\n" +
+                        "    App. installSetup\n      Completed\n" +
                         "Install patches - " + First + " - Failed\n",
                         live.Tree().Substring(0, live.Tree().IndexOf("  PC2")));
                     Assert.Equal(2, live.Do(() => PageHelper.Field<TreeView>(live.Page, "treeViewDeploy").Nodes.Count));
+
+                    // Only PC4 is still running; its live result ends the task with PC5's warnings.
+                    live.Send("type=3", "task=104", "computer=PC4", "icon=-1", "status=Remediated");
+                    Assert.Equal("Custom software - " + First.AddDays(1) + " - Completed but Warnings", live.Task(0).Text);
                 }
             }
         }
