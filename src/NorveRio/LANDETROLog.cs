@@ -70,6 +70,8 @@ namespace NorveRio
         /// </summary>
         private static int m_nLogFileLimit = 5 * 1024 * 1024;     // 5MB
 
+        private static readonly object m_lockInit = new object();
+
 
         ///---------------------------------------------------------------------
 
@@ -203,10 +205,7 @@ namespace NorveRio
         ///---------------------------------------------------------------------
         public static void InitializeLogging(string Source, string LogFile)
         {
-            // This locks on the current source string object. After m_strSource is replaced, later
-            // callers lock a different object, so two calls that straddle a change are not
-            // serialized against each other.
-            lock (m_strSource)
+            lock (m_lockInit)
             {
 
 
@@ -314,9 +313,9 @@ namespace NorveRio
                     // Get the calling scope
                     System.Reflection.MethodBase method =
                          (new StackFrame(2)).GetMethod();
-                    // ReflectedType is null for global or dynamic methods, which would throw here.
-                    // The entry reads "Class.Method: message".
-                    string strOneEntry = method.ReflectedType.Name + "." + method.Name + ": " + p_strMessage;
+                    // The entry reads "Class.Method: message", or "Method: message" for a global or
+                    // dynamic method, which has no ReflectedType.
+                    string strOneEntry = (method.ReflectedType == null ? "" : method.ReflectedType.Name + ".") + method.Name + ": " + p_strMessage;
 
                     gfilog_AddLogEntry(landetro_handle.ToUInt32(), p_nLogLevel, ls_str, strOneEntry);
 
@@ -338,7 +337,11 @@ namespace NorveRio
                         foreach (StackFrame e in frames)
                         {
                             String strStackLog = "";
-                            strStackLog = e.GetMethod().ReflectedType.Name + "." + e.GetMethod().Name;
+                            System.Reflection.MethodBase frameMethod = e.GetMethod();
+                            if (frameMethod != null)
+                            {
+                                strStackLog = (frameMethod.ReflectedType == null ? "" : frameMethod.ReflectedType.Name + ".") + frameMethod.Name;
+                            }
                             gfilog_log_w(landetro_handle.ToUInt32(),
                                         GFILOG_LEVEL_2,
                                         GFILOG_LEVEL_REFRESH,
@@ -374,17 +377,16 @@ namespace NorveRio
         ///---------------------------------------------------------------------		
         static string LoadBrandingString(int StringID)
         {
+            IntPtr buffer = IntPtr.Zero;
             try
             {
                 // The buffer holds 1024 UTF-16 characters (2048 bytes), which matches the count
                 // passed as the maximum.
-                IntPtr buffer = Marshal.AllocHGlobal(1024 * 2);
+                buffer = Marshal.AllocHGlobal(1024 * 2);
                 LoadBrandingString(StringID, buffer, 1024);
 
-                // This reads up to the first null character. If the native call throws, the buffer
-                // is not freed before "" is returned.
+                // This reads up to the first null character.
                 string strValue = Marshal.PtrToStringUni(buffer);
-                Marshal.FreeHGlobal(buffer);
 
                 return strValue;
             }
@@ -393,6 +395,11 @@ namespace NorveRio
                 // Any failure, including a missing apistrings.dll, gives an empty string, which
                 // callers treat as meaning no branding.
                 return "";
+            }
+            finally
+            {
+                // FreeHGlobal ignores IntPtr.Zero, left when the allocation itself failed.
+                Marshal.FreeHGlobal(buffer);
             }
         }
 
