@@ -427,8 +427,8 @@ namespace OperationsDeploys
                             }
                             
                             // Types 1 and 2 are both task data and are handled the same way.
-                            if (data.dwMessageType == 1 ||
-                                data.dwMessageType == 2)
+                            if (data.dwMessageType == (int)DPipeMessageType.InitializeTree ||
+                                data.dwMessageType == (int)DPipeMessageType.UpdateTree)
                             {
                                 GFILog.LogInfo("Task Data received with orig ID: {0}.", data.deploymenttask_id);
 
@@ -487,7 +487,7 @@ namespace OperationsDeploys
                                 // percentage. ProgressChanged switches on these IDs.
                                 backgroundSchedDeploy.ReportProgress(ConstansID.ID_TASK_REPORT);
                             }
-                            else if (data.dwMessageType == 3)
+                            else if (data.dwMessageType == (int)DPipeMessageType.NewStatus)
                             {
                                 GFILog.LogInfo("Task Status received for task with orig ID: {0}", data.status_taskId);
 
@@ -516,7 +516,7 @@ namespace OperationsDeploys
 
                                 backgroundSchedDeploy.ReportProgress(ConstansID.ID_STATUS_REPORT);
                             }
-                            else if (data.dwMessageType == 7)
+                            else if (data.dwMessageType == (int)DPipeMessageType.NewPatchStatus)
                             {
                                 GFILog.LogInfo("Patch status received for task with orig ID: {0}, patch_index: {1}", 
                                     data.patchstatus_taskId, data.patchstatus_patchIndex);
@@ -544,7 +544,7 @@ namespace OperationsDeploys
 
                                 backgroundSchedDeploy.ReportProgress(ConstansID.ID_PATCHSTATUS_REPORT);
                             }
-                            else if (data.dwMessageType == 4)
+                            else if (data.dwMessageType == (int)DPipeMessageType.CancelTask)
                             {
                                 // This is a question from the service that needs an answer in the
                                 // reply. The answer is computed synchronously on the UI thread
@@ -576,7 +576,7 @@ namespace OperationsDeploys
                                     data.result_dwValue = 0;
                                 }
                             }
-                            else if (data.dwMessageType == 9)
+                            else if (data.dwMessageType == (int)DPipeMessageType.DownloadErrors)
                             {
                                 // Only the task ID is passed on. The UI adds a fixed
                                 // download-errors link node for it.
@@ -600,7 +600,7 @@ namespace OperationsDeploys
 
                                 backgroundSchedDeploy.ReportProgress(ConstansID.ID_DOWNLOAD_ERRORS);
                             }
-                            else if (data.dwMessageType == 6)
+                            else if (data.dwMessageType == (int)DPipeMessageType.RequestTasks)
                             {
                                 // Type 6 is a request for the initial task list. Result 1 asks the
                                 // service to send its current tasks once per run of this worker,
@@ -617,7 +617,7 @@ namespace OperationsDeploys
                                     data.result_dwValue = 0;
                                 }
                             }
-                            else if (data.dwMessageType == 8)
+                            else if (data.dwMessageType == (int)DPipeMessageType.NoActionRequired)
                             {
                                 // Type 8 carries only a scan session ID. It is passed on to the
                                 // scan module as a link with remediation ID 0.
@@ -1092,10 +1092,10 @@ namespace OperationsDeploys
                         taskFound = true;
                         taskNode = node;
                         TDeployObject taskObj;
-                        // Status changes are applied only while the task status is 0, Incomplete
-                        // or Running. For any other status, the warning below is logged and the
-                        // message is ignored.
-                        if ((int)((TDeployObject)taskNode.Tag).deploymentStatus == 0 ||
+                        // Status changes are applied only while the task status is Scheduled,
+                        // Incomplete or Running. For any other status, the warning below is logged
+                        // and the message is ignored.
+                        if (((TDeployObject)taskNode.Tag).deploymentStatus == DeploymentTaskStatus.Scheduled ||
                             ((TDeployObject)taskNode.Tag).deploymentStatus == DeploymentTaskStatus.Incomplete ||
                             ((TDeployObject)taskNode.Tag).deploymentStatus == DeploymentTaskStatus.Running)
                         {
