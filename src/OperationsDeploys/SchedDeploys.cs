@@ -451,18 +451,16 @@ namespace OperationsDeploys
                                     // The string fields arrive as fixed-size UTF-16 byte arrays
                                     // padded with NULs. FixStringFromEncoder cuts each one at its
                                     // first NUL.
-                                    Encoding safeEnc = System.Text.Encoding.Unicode;
-
-                                    this.deployTaskData.taskStatusDetail = FixStringFromEncoder(safeEnc.GetString(data.deploymenttask_dTaskStatus));
-                                    this.deployTaskData.taskTime = FixStringFromEncoder(safeEnc.GetString(data.deploymenttask_dTime));
-                                    this.deployTaskData.patchCaption = FixStringFromEncoder(safeEnc.GetString(data.deploymenttask_patchName));
-                                    this.deployTaskData.compName = FixStringFromEncoder(safeEnc.GetString(data.deploymenttask_compName));
+                                    this.deployTaskData.taskStatusDetail = FixStringFromEncoder(Encoding.Unicode.GetString(data.deploymenttask_dTaskStatus));
+                                    this.deployTaskData.taskTime = FixStringFromEncoder(Encoding.Unicode.GetString(data.deploymenttask_dTime));
+                                    this.deployTaskData.patchCaption = FixStringFromEncoder(Encoding.Unicode.GetString(data.deploymenttask_patchName));
+                                    this.deployTaskData.compName = FixStringFromEncoder(Encoding.Unicode.GetString(data.deploymenttask_compName));
 
                                     // Reset before parsing so that an empty or unparsable session
                                     // ID leaves 0. 0 means "no linked scan session" everywhere in
                                     // this class.
                                     deployTaskData.taskScanSessionID = 0;
-                                    string sIdOfSs = FixStringFromEncoder(safeEnc.GetString(data.deploymenttask_sessionID));
+                                    string sIdOfSs = FixStringFromEncoder(Encoding.Unicode.GetString(data.deploymenttask_sessionID));
                                     try
                                     {
                                         if (sIdOfSs != "")
@@ -504,12 +502,8 @@ namespace OperationsDeploys
 
                                     this.deployStatusData.taskId = data.status_taskId;
                                     this.deployStatusData.iconId = data.status_iconId;
-                                    // Despite the variable name, this decodes UTF-16 like the
-                                    // other branches.
-                                    Encoding utf8Dec = System.Text.Encoding.Unicode;
-
-                                    this.deployStatusData.compName = FixStringFromEncoder(utf8Dec.GetString(data.status_compName));
-                                    this.deployStatusData.compStatus = FixStringFromEncoder(utf8Dec.GetString(data.status_compStatus));
+                                    this.deployStatusData.compName = FixStringFromEncoder(Encoding.Unicode.GetString(data.status_compName));
+                                    this.deployStatusData.compStatus = FixStringFromEncoder(Encoding.Unicode.GetString(data.status_compStatus));
 
                                     this.deployStatusData.bRead = false;
                                 }
@@ -533,9 +527,7 @@ namespace OperationsDeploys
                                     }
 
                                     this.deployPatchStatusData.taskId = data.patchstatus_taskId;
-                                    Encoding utf8Dec = System.Text.Encoding.Unicode;
-
-                                    this.deployPatchStatusData.compName = FixStringFromEncoder(utf8Dec.GetString(data.patchstatus_compName));
+                                    this.deployPatchStatusData.compName = FixStringFromEncoder(Encoding.Unicode.GetString(data.patchstatus_compName));
 
                                     this.deployPatchStatusData.patchIndex = data.patchstatus_patchIndex;
 
@@ -551,10 +543,9 @@ namespace OperationsDeploys
                                 // before the buffer is written back.
                                 if (base.IsHandleCreated)
                                 {
-                                    int iTaskID1 = data.cancellation_taskid;
                                     // Invoke blocks the worker until IsTaskCaceling returns. That
                                     // keeps the pipe client waiting for its reply meanwhile.
-                                    bool bCancel = (bool)base.Invoke(this.cancelCheck, new object[] { iTaskID1 });
+                                    bool bCancel = (bool)base.Invoke(this.cancelCheck, new object[] { data.cancellation_taskid });
                                     
                                     if (bCancel == true)
                                     {
@@ -633,10 +624,8 @@ namespace OperationsDeploys
                                         this.deployNoActionRequired.Clean();
                                     }
                                     
-                                    Encoding safeEnc = System.Text.Encoding.Unicode;
-
                                     deployNoActionRequired.taskScanSessionID = 0;
-                                    string sIdOfSs = FixStringFromEncoder(safeEnc.GetString(data.deploymenttask_sessionID));
+                                    string sIdOfSs = FixStringFromEncoder(Encoding.Unicode.GetString(data.deploymenttask_sessionID));
                                     try
                                     {
                                         if (sIdOfSs != "")
@@ -847,8 +836,7 @@ namespace OperationsDeploys
                         tnIconNode.ImageIndex = (int)IconIndices.DeployToCancel;
                         tnIconNode.SelectedImageIndex = (int)IconIndices.DeployToCancel;
                         tnIconNode.ForeColor = Color.Blue;
-                        Font myFont = underlineFont;
-                        tnIconNode.NodeFont = myFont;
+                        tnIconNode.NodeFont = underlineFont;
                         tnTaskNode.Nodes.Add(tnIconNode);
                     }
 
@@ -939,8 +927,7 @@ namespace OperationsDeploys
                             tnIconNode.ImageIndex = (int)IconIndices.DeployToCancel;
                             tnIconNode.SelectedImageIndex = (int)IconIndices.DeployToCancel;
                             tnIconNode.ForeColor = Color.Blue;
-                            Font myFont = underlineFont;
-                            tnIconNode.NodeFont = myFont;
+                            tnIconNode.NodeFont = underlineFont;
                             // The detail node is inserted at index 0 so the FirstNode checks keep
                             // finding it ahead of the computer nodes.
                             tnTaskNode.Nodes.Insert(0, tnIconNode);
@@ -1128,13 +1115,12 @@ namespace OperationsDeploys
                                 // Each negative iconId is counted as one computer finishing. A
                                 // computer that reports a final status twice is counted twice.
                                 taskObj.activeComputersCount--; // one done
-                                DeploymentTaskStatus dTaskStatus = taskObj.deploymentStatusToBeSet;
                                 // Folds this computer's result into the pending final status.
                                 // Example: computers that finish Completed, then
                                 // CompletedWithErrors, then Failed move it from Done to
                                 // DoneWithErrors to Failed. Failed never goes back.
                                 taskObj.deploymentStatusToBeSet = GetDtStatusToBeSet((DeploymentTaskIconStatus)statusData.iconId,
-                                    dTaskStatus);
+                                    taskObj.deploymentStatusToBeSet);
                                 taskNode.Tag = taskObj; // update tag
 
                                 // Once no computers are active, the pending status becomes the
@@ -1170,8 +1156,7 @@ namespace OperationsDeploys
                                     bCompFound = true;
 
                                     // new comp status
-                                    string statusString;
-                                    statusString = String.Format("{0} ({1})", statusData.compName.Trim(), statusData.compStatus.Trim());
+                                    string statusString = String.Format("{0} ({1})", statusData.compName.Trim(), statusData.compStatus.Trim());
 
                                     // add the information
                                     GFILog.LogInfo("New comp status preview. Length: {3} Composed: {0} Comp name: {1} Comp status: {2}",
@@ -1423,8 +1408,7 @@ namespace OperationsDeploys
                         errLog.ImageIndex = (int)IconIndices.DownloadErrorsInAutoremediationTasks;
                         errLog.SelectedImageIndex = (int)IconIndices.DownloadErrorsInAutoremediationTasks;
                         errLog.ForeColor = Color.Blue;
-                        Font myFont = underlineFont;
-                        errLog.NodeFont = myFont;
+                        errLog.NodeFont = underlineFont;
                         // The handler does not check for an errors node that is already there, so
                         // a repeated message adds another one.
                         n.Nodes.Insert(0, errLog);
@@ -2487,8 +2471,7 @@ namespace OperationsDeploys
                                 errLog.ImageIndex = (int)IconIndices.DownloadErrorsInAutoremediationTasks;
                                 errLog.SelectedImageIndex = (int)IconIndices.DownloadErrorsInAutoremediationTasks;
                                 errLog.ForeColor = Color.Blue;
-                                Font myFont = underlineFont;
-                                errLog.NodeFont = myFont;
+                                errLog.NodeFont = underlineFont;
                                 tnTaskNode.Nodes.Insert(0, errLog);
                             }
 
@@ -2516,11 +2499,10 @@ namespace OperationsDeploys
                             tnTaskNode.Nodes.Add(cNode);
 
                             // update task tag
-                            DeploymentTaskStatus deployTaskStatus = taskObj.deploymentStatus;
                             // This computer's status folds into the task status. The text and icon
                             // change only when the status changes, and Incomplete reuses the
                             // Deploying icon.
-                            deployTaskStatus = UpdateDeployTaskStatus(dCompStatus, deployTaskStatus);
+                            DeploymentTaskStatus deployTaskStatus = UpdateDeployTaskStatus(dCompStatus, taskObj.deploymentStatus);
                             if (deployTaskStatus != taskObj.deploymentStatus)
                             {
                                 // status needs to be updated
@@ -2622,8 +2604,7 @@ namespace OperationsDeploys
                             tnTaskNode.Tag = taskObj; // update
 
                             // update status too..
-                            DeploymentTaskStatus deployTaskStatus = taskObj.deploymentStatus;
-                            deployTaskStatus = UpdateDeployTaskStatus(dCompStatus, deployTaskStatus);
+                            DeploymentTaskStatus deployTaskStatus = UpdateDeployTaskStatus(dCompStatus, taskObj.deploymentStatus);
                             if (deployTaskStatus != taskObj.deploymentStatus)
                             {
                                 // status needs to be updated
