@@ -1537,9 +1537,9 @@ namespace OperationsDeploys
         /// <summary>
         /// Completed is kept as it is, since another computer may have completed it. Otherwise an
         /// Incomplete or Rescheduled computer makes the patch Pending, and any other computer
-        /// status makes it Failed. iindx is changed only when patchStatus is.
+        /// status makes it Failed. iconIndex is changed only when patchStatus is.
         /// </summary>
-        private static void UpdatePatchStatusFromCompStatus(CompDeployStatus compStatusCode, ref PatchStatus patchStatus, ref int iindx)
+        private static void UpdatePatchStatusFromCompStatus(CompDeployStatus compStatusCode, ref PatchStatus patchStatus, ref int iconIndex)
         {
             try
             {
@@ -1549,12 +1549,12 @@ namespace OperationsDeploys
                         compStatusCode == CompDeployStatus.Rescheduled)
                     {
                         patchStatus = PatchStatus.Pending;
-                        iindx = (int)IconIndices.PendingPatch;
+                        iconIndex = (int)IconIndices.PendingPatch;
                     }
                     else
                     {
                         patchStatus = PatchStatus.Failed;
-                        iindx = (int)IconIndices.FailedPatch;
+                        iconIndex = (int)IconIndices.FailedPatch;
                     }
                 }
             }
@@ -1812,13 +1812,13 @@ namespace OperationsDeploys
             return statusMsg;
         }
 
-        private static string GetDeploymentTaskString(DeploymentTaskType dttData)
+        private static string GetDeploymentTaskString(DeploymentTaskType taskType)
         {
             string taskString = "";
 
             try
             {
-                switch (dttData)
+                switch (taskType)
                 {
                     case DeploymentTaskType.PatchesInstall:
                         taskString = Resources.IDS_PatchesInstall;
@@ -1873,8 +1873,8 @@ namespace OperationsDeploys
                     timeOrig.Substring(12, 2));
                 // The string is built with "/" and ":", so it is parsed with the invariant culture's
                 // separators and shown in the current culture.
-                DateTime dTObj = DateTime.ParseExact(timeFormated, "yyyy/MM/dd, HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-                timeFormated = dTObj.ToString();
+                DateTime parsedTime = DateTime.ParseExact(timeFormated, "yyyy/MM/dd, HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                timeFormated = parsedTime.ToString();
             }
             catch (Exception ex)
             {
@@ -2354,8 +2354,8 @@ namespace OperationsDeploys
         /// </summary>
         private void LoadOldDeployTasksFromDB()
         {
-            int cCounter = 0;
-            int countMc = 0;
+            int deploymentsLoaded = 0;
+            int expandableDeployments = 0;
             try
             {
                 // The tree is cleared first, so every live-only node is lost, such as detail nodes
@@ -2366,9 +2366,9 @@ namespace OperationsDeploys
                 conn.Connect();
                 DataSet ds;
                 int tasksCount;
-                CRMIMODULELib.MSPatchDeploymentClass employeeResources = new CRMIMODULELib.MSPatchDeploymentClass();
+                CRMIMODULELib.MSPatchDeploymentClass deploymentOptions = new CRMIMODULELib.MSPatchDeploymentClass();
                 string tasksCountS;
-                employeeResources.GetOption("NumberOfDeploymentsToLoad", out tasksCountS);
+                deploymentOptions.GetOption("NumberOfDeploymentsToLoad", out tasksCountS);
                 // This option sets how many deployments the query loads. A non-numeric value
                 // throws, and the tree stays empty.
                 tasksCount = Convert.ToInt32(tasksCountS);
@@ -2399,7 +2399,7 @@ namespace OperationsDeploys
                     }
                     if (bNewTask == true)
                     {
-                        cCounter++;
+                        deploymentsLoaded++;
                         TDeployObject taskObj = new TDeployObject();
                         taskObj.taskId = taskID;
                         // Only computers still Incomplete or Rescheduled are counted as active,
@@ -2456,9 +2456,8 @@ namespace OperationsDeploys
                         }
                         else
                         {
-                            // countMc counts loaded tasks that have at least one computer, meaning
-                            // the tasks that can be expanded.
-                            countMc++;
+                            // A loaded task with at least one computer can be expanded.
+                            expandableDeployments++;
                             tnTaskNode.Tag = taskObj;
                             tnTaskNode.ImageIndex = (int)IconIndices.Done;
                             tnTaskNode.SelectedImageIndex = (int)IconIndices.Done;
@@ -2676,7 +2675,7 @@ namespace OperationsDeploys
                         }
                     }
                 }
-                if (countMc != 0)
+                if (expandableDeployments != 0)
                 {
                     actionExpandAll.Enabled = true;
                 }
@@ -2685,14 +2684,14 @@ namespace OperationsDeploys
                 UpdateActions();
 
                 GFILog.LogInfo("Finished loading {0} deployments from database of which {1} are non-expandable.",
-                    cCounter, cCounter - countMc);
+                    deploymentsLoaded, deploymentsLoaded - expandableDeployments);
             }
             catch (Exception ex)
             {
                 // Logs the counts reached before the failure. The tree keeps the rows added so
                 // far.
                 GFILog.LogInfo("Data before exception: Finished loading {0} deployments from database of which {1} are non-expandable.",
-                    cCounter, cCounter - countMc);
+                    deploymentsLoaded, deploymentsLoaded - expandableDeployments);
 
                 GFILog.LogError("Exception caught: {0}", ex.Message);   
             }
@@ -2923,7 +2922,7 @@ namespace OperationsDeploys
             }
         }
 
-        private void helpProgramUpdates_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void helpAutoDeployMsPatches_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             Utils.HelpLauncher.Launch(this, Resources.IDS_HelpTopicID_1);
         }
@@ -3355,7 +3354,7 @@ namespace OperationsDeploys
             this.helpAutoDeployMsPatches.StartsGroup = false;
             this.helpAutoDeployMsPatches.TabStop = true;
             this.helpAutoDeployMsPatches.VisitedLinkColor = System.Drawing.Color.RoyalBlue;
-            this.helpAutoDeployMsPatches.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.helpProgramUpdates_LinkClicked);
+            this.helpAutoDeployMsPatches.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.helpAutoDeployMsPatches_LinkClicked);
             // 
             // helpAutoUninstallApplications
             // 
