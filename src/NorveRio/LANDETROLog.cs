@@ -168,8 +168,8 @@ namespace NorveRio
             string strProductShortName = LoadBrandingString(PRODUCTNAME_EXTRASHORT); 
             string strProductMajorVersion = LoadBrandingString(PRODUCTNAME_MAJORVER);
             // A non-empty short name selects the branded file name; otherwise the fixed fallback
-            // name is used. Both operands of this test are the same string.
-            if (((System.String.Empty != strProductShortName) || (System.String.Empty != strProductShortName)))
+            // name is used.
+            if (System.String.Empty != strProductShortName)
             {
                 string strProductMinorVersion = LoadBrandingString(PRODUCTNAME_MINORVER);
                 // A minor version of "0" is dropped, so major "9" with minor "0" gives "_v9_",
@@ -220,7 +220,7 @@ namespace NorveRio
                 {                  
                     string strProductShortName = LoadBrandingString(PRODUCTNAME_EXTRASHORT); 
                     string strProductMajorVersion = LoadBrandingString(PRODUCTNAME_MAJORVER);
-                    if (((System.String.Empty != strProductShortName) || (System.String.Empty != strProductShortName)))
+                    if (System.String.Empty != strProductShortName)
                     {
                         string strProductMinorVersion = LoadBrandingString(PRODUCTNAME_MINORVER);
                         if (!strProductMinorVersion.Equals("0"))
@@ -298,12 +298,12 @@ namespace NorveRio
             if ((m_strSource != null) && (m_strLogFile != null))
             {
                 UIntPtr landetro_handle = UIntPtr.Zero;
-                string ls_str = m_strSource;
+                string strSource = m_strSource;
                 // The log is opened and closed on every entry and nothing is cached, so a change
                 // to file name, key or limit applies to the next entry.
                 if (gfilog_start_ex_w(ref landetro_handle,
                                        RequestWithReg,
-                                       ls_str,
+                                       strSource,
                                        m_nLocking,
                                        m_strLogFile,
                                        m_strRegistryKey,
@@ -317,7 +317,7 @@ namespace NorveRio
                     // dynamic method, which has no ReflectedType.
                     string strOneEntry = (method.ReflectedType == null ? "" : method.ReflectedType.Name + ".") + method.Name + ": " + p_strMessage;
 
-                    gfilog_AddLogEntry(landetro_handle.ToUInt32(), p_nLogLevel, ls_str, strOneEntry);
+                    gfilog_AddLogEntry(landetro_handle.ToUInt32(), p_nLogLevel, strSource, strOneEntry);
 
                     // Only errors get a call stack listing, framed by start and end marker lines
                     // at level 2.
@@ -327,7 +327,7 @@ namespace NorveRio
                                     GFILOG_LEVEL_2,
                                     GFILOG_LEVEL_REFRESH,
                                     IntPtr.Zero,
-                                    (uint)0,
+                                    0,
                                     "CALL STACK LISTING :",
                                     "");
                         // The trace also skips two frames, so the listing starts at the same
@@ -346,7 +346,7 @@ namespace NorveRio
                                         GFILOG_LEVEL_2,
                                         GFILOG_LEVEL_REFRESH,
                                         IntPtr.Zero,
-                                        (uint)0,
+                                        0,
                                         strStackLog,
                                         "");
                         }
@@ -355,7 +355,7 @@ namespace NorveRio
                             GFILOG_LEVEL_2,
                                     GFILOG_LEVEL_REFRESH,
                                     IntPtr.Zero,
-                                    (uint)0,
+                                    0,
                                     "CALL STACK LISTING END.",
                                     "");
                     }
