@@ -290,7 +290,7 @@ namespace OperationsDeploys
                 if (ssNeedsToBeNotified < 2)
                 {
                     GFILog.LogInfo("Waking up ss module...");
-                    Framework.SendRequest(ConstansID.MODULE_ID, ConstansID.IDS_OpSSID, "WAKEUP", false, null);
+                    Framework.SendRequest(ConstansID.MODULE_ID, ConstansID.IDS_OpSSID, ConstansID.IDS_REQM_WakeUp, false, null);
                     GFILog.LogInfo("Wake up call sent.");
 
                     // After the first one we notify on select
