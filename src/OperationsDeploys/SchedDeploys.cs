@@ -612,7 +612,8 @@ namespace OperationsDeploys
                             {
                                 // Type 8 carries only a scan session ID. It is passed on to the
                                 // scan module as a link with remediation ID 0.
-                                GFILog.LogInfo("No Action required notification recevieved for SS ID: {0}.", FixStringFromEncoder(Encoding.Unicode.GetString(data.deploymenttask_sessionID)));
+                                string sIdOfSs = FixStringFromEncoder(Encoding.Unicode.GetString(data.deploymenttask_sessionID));
+                                GFILog.LogInfo("No Action required notification recevieved for SS ID: {0}.", sIdOfSs);
                                 lock (deployNoActionRequiredLock)
                                 {
                                     // be sure data was read from global vars
@@ -625,7 +626,6 @@ namespace OperationsDeploys
                                     }
                                     
                                     deployNoActionRequired.taskScanSessionID = 0;
-                                    string sIdOfSs = FixStringFromEncoder(Encoding.Unicode.GetString(data.deploymenttask_sessionID));
                                     try
                                     {
                                         if (sIdOfSs != "")
